@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Oblatix.CyveTor.Common.AppSettings
+{
+    public interface ISettingsSource
+    {
+        IEnumerable<KeyValuePair<string, string>> GetValues();
+    }
+}

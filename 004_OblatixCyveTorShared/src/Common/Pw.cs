@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Common
+{
+    public class Pw : IPw
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Ioc
+{
+    public interface IServiceLocator
+    {
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+
+namespace Oblatix.CyveTor.Shared.Logging
+{
+    /// <summary>
+    /// Appends timestamped lines to FilePath, creating its folder; nothing is written while
+    /// FilePath is not set.
+    /// </summary>
+    public static class ApplicationLog
+    {
+        private static readonly object SyncRoot = new object();
+
+        public static string FilePath { get; set; }
+
+        public static void WriteInfo(string format, params object[] args)
+        {
+            // Without arguments the text is written as it is, so braces in it need no escaping.
+            Write("INFO", args == null || args.Length == 0 ? format : string.Format(format, args));
+        }
+
+        public static void WriteError(Exception exception)
+        {
+            Write("ERROR", exception.ToString());
+        }
+
+        public static void WriteStartupInfo()
+        {
+            WriteInfo("Started: {0}", Environment.CommandLine);
+        }
+
+        private static void Write(string level, string text)
+        {
+            var filePath = FilePath;
+            if (string.IsNullOrEmpty(filePath))
+                return;
+
+            lock (SyncRoot)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
+                File.AppendAllText(filePath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}", DateTime.Now, level, text, Environment.NewLine));
+            }
+        }
+    }
+}
