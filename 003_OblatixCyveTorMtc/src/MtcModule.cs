@@ -28,9 +28,10 @@ namespace Oblatix.CyveTor.Mtc
             var commandTypes = FindCommandTypes(Assembly.GetExecutingAssembly());
             commandTypes.Each(t => builder.RegisterType(t));
 
-            // The factory gets c.Resolve as its resolver, so each created command gets its
-            // dependencies from the container.
-            builder.Register(c => new CommandFactory(commandTypes, c.Resolve))
+            // The factory gets the IComponentContext resolved from c as its resolver: c itself
+            // ends with this registration's resolve, while that context lives with the container,
+            // so each created command gets its dependencies from the container.
+            builder.Register(c => new CommandFactory(commandTypes, c.Resolve<IComponentContext>().Resolve))
                 .SingleInstance();
 
             builder.RegisterType<SQLiteDocumentDatabaseConnectionStringProvider>().SingleInstance();

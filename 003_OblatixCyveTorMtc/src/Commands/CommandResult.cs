@@ -11,6 +11,10 @@ namespace Oblatix.CyveTor.Mtc.Commands
         public ProcessStartInfo ProcessStartInfo { get; private set; }
         public bool WaitForCloseButton { get; private set; }
 
+        public CommandResult() : this(null, true)
+        {
+        }
+
         public CommandResult(ProcessStartInfo processStartInfo, bool waitForCloseButton)
         {
             ProcessStartInfo = processStartInfo;

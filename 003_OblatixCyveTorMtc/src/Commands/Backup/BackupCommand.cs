@@ -61,7 +61,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.Backup
                     _applicationSettings.InstanceName),
                     arguments.BackupFileName ?? arguments.BackupName ?? "CyveTorCore",
                     arguments.BackupFileName == null ? Shared.Clock.DateTimeNow() : default(DateTime?),
-                    arguments.OverwriteOld, arguments.NoOfBackupsToKeep, _applicationSettings.LocalSettings?.Password,
+                    arguments.OverwriteOld, arguments.NoOfBackupsToKeep, _applicationSettings.LocalSettings?.Password, arguments.DatabaseDirectory,
                     format =>
                     {
                         Output.WriteLine(format);

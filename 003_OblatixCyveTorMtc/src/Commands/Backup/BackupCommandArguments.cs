@@ -35,8 +35,8 @@ namespace Oblatix.CyveTor.Mtc.Commands.Backup
             {
                 if (option.StartsWith("/d:"))
                 {
-                    // DatabaseDirectory is parsed and validated here; BackupCommand never passes
-                    // it on.
+                    // BackupCommand hands DatabaseDirectory on to the backup; without it the
+                    // default database directory is used.
                     DatabaseDirectory = GetArgumentValue(option);
                     if (string.IsNullOrEmpty(DatabaseDirectory))
                     {

@@ -103,7 +103,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.SetPassword
         {
           // A null NewPassword, when /p: is missing or blank, is passed on as is; the help text
           // says this removes the password.
-          _databaseEncryptionService.EncryptAsync(arguments.NewPassword, containsDatabase, containsReportsDatabase, CancellationToken.None).Wait();
+          _databaseEncryptionService.EncryptAsync(databaseDirectory, arguments.NewPassword, containsDatabase, containsReportsDatabase, CancellationToken.None).Wait();
 
           // Settings are saved only after encryption succeeds, so the stored password matches the
           // database.
