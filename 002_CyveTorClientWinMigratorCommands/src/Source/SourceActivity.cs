@@ -1,4 +1,5 @@
 using System;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Activity;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
   /// <summary>
@@ -6,6 +7,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
   /// so end before start is not rejected.
   /// </summary>
   public class SourceActivity {
+    /// <summary>
+    /// The GroupType of an activity whose GroupId is the id of a group list.
+    /// </summary>
+    public const int GroupListGroupType = 2;
+
+    private int? _groupType;
+
+    public SourceActivity() {
+    }
+
     public SourceActivity(int activityId, string displayName, int? groupId,
         int? groupListId, DateTimeOffset startTime, DateTimeOffset endTime, string textData) {
       ActivityId = activityId;
@@ -22,7 +33,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
     /// <summary>
     /// Null when the activity has no group link; likewise for GroupListId.
     /// </summary>
-    public int? GroupId { get; private set; }
+    public int? GroupId { get; set; }
     public int? GroupListId { get; private set; }
     /// <summary>
     /// DateTimeOffset keeps the source offset alongside the time.
@@ -30,5 +41,69 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
     public DateTimeOffset StartTime { get; private set; }
     public DateTimeOffset EndTime { get; private set; }
     public string TextData { get; private set; }
+
+    /// <summary>
+    /// The row's Id, GroupName and Details are ActivityId, DisplayName and TextData; its local
+    /// times with their distance from the UTC ones are StartTime and EndTime, so the UTC times
+    /// must be set first.
+    /// </summary>
+    public int Id {
+      get { return ActivityId; }
+      set { ActivityId = value; }
+    }
+
+    public string GroupName {
+      get { return DisplayName; }
+      set { DisplayName = value; }
+    }
+
+    public string Details {
+      get { return TextData; }
+      set { TextData = value; }
+    }
+
+    public DateTime UtcStartTime { get; set; }
+    public DateTime UtcEndTime { get; set; }
+
+    public DateTime LocalStartTime {
+      get { return StartTime.DateTime; }
+      set { StartTime = WithOffset(value, UtcStartTime); }
+    }
+
+    public DateTime LocalEndTime {
+      get { return EndTime.DateTime; }
+      set { EndTime = WithOffset(value, UtcEndTime); }
+    }
+
+    /// <summary>
+    /// Set after GroupId: the group list type moves GroupId to GroupListId.
+    /// </summary>
+    public int? GroupType {
+      get { return _groupType; }
+      set {
+        _groupType = value;
+        if (value == GroupListGroupType) {
+          GroupListId = GroupId;
+          GroupId = null;
+        }
+      }
+    }
+
+    public int LocalDayOfYearId { get; set; }
+    public string RawTimeZoneOffsetValues { get; set; }
+    public int Type { get; set; }
+    public int CreateType { get; set; }
+    public ConversionCreationTypeEnum CreationType { get; set; }
+    public string GroupKey { get; set; }
+    public int? GroupTagTreatment { get; set; }
+    public string Uids { get; set; }
+    public bool ContainsUnknownIds { get; set; }
+    public DateTime? AdjustedStartTime { get; set; }
+    public DateTime? AdjustedEndTime { get; set; }
+
+    private static DateTimeOffset WithOffset(DateTime local, DateTime utc) {
+      local = DateTime.SpecifyKind(local, DateTimeKind.Unspecified);
+      return new DateTimeOffset(local, local - DateTime.SpecifyKind(utc, DateTimeKind.Unspecified));
+    }
   }
 }

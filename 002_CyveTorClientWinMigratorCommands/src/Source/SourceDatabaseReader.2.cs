@@ -19,7 +19,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceTagSourceInstanceCacheDocument> IterateSourceTagSourceInstanceCacheDocuments(CancellationToken cancellationToken)
         {
             using (Profiler.Task("SourceDaoreader.GetSourceTagSourceInstanceCacheDocuments"))
-            using (var connection = OpenConnection(cancellationToken))
+            using (var connection = CreateOpenedConnection(cancellationToken))
             {
                 // The token is checked here, once, before the query starts. The loop below does
                 // not check it itself.
@@ -38,40 +38,10 @@ FROM TagSourceInstanceCacheDocument;
             }
         }
 
-        /// <summary>
-        /// Lazy like the other readers: rows are read while the caller enumerates, over one open
-        /// connection.
-        /// </summary>
-        public IEnumerable<SourceServer> GetServers(CancellationToken cancellationToken)
-        {
-            using (Profiler.Task("SourceDaoreader.GetServers"))
-            using (var connection = OpenConnection(cancellationToken))
-            {
-                cancellationToken.ThrowIfCancellationRequested();
-                foreach (var values in connection.EnumerateValues(@"
-SELECT ServerId , Url , Username   , Password   , SyncTagsFromServer    , ApproveServerTagsType      
-FROM Server;
-"))
-                {
-                    // The enum cast does not validate, so a stored number with no matching
-                    // ApproveServerTagsType member passes through unchanged.
-                    yield return new SourceServer
-                    {
-                        ServerId = values[0].AsInt32(),
-                        Url = values[1].AsString(),
-                        Username = values[2].AsString(),
-                        Password = values[3].AsString(),
-                        SyncTagsFromServer = values[4].AsBoolean(),
-                        ApproveServerTagsType = (ApproveServerTagsType)values[5].AsInt32(),
-                    };
-                }
-            }
-        }
-
         public IEnumerable<SourceServerDocument> IterateSourceServerDocuments(CancellationToken cancellationToken)
         {
             using (Profiler.Task("SourceDaoreader.GetSourceServerDocuments"))
-            using (var connection = OpenConnection(cancellationToken))
+            using (var connection = CreateOpenedConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 foreach (var values in connection.EnumerateValues(@"
@@ -84,26 +54,6 @@ FROM ServerDocument;
                     // value.
                     document.ServerId = values[1].AsInt32();
                     yield return document;
-                }
-            }
-        }
-
-        public IEnumerable<SourceTimelineShare> GetTimelineShares(CancellationToken cancellationToken)
-        {
-            using (Profiler.Task("SourceDaoreader.GetTimelineShares"))
-            using (var connection = OpenConnection(cancellationToken))
-            {
-                cancellationToken.ThrowIfCancellationRequested();
-                foreach (var values in connection.EnumerateValues(@"
-SELECT TimelineKey , ShareKey      
-FROM TimelineShare;
-"))
-                {
-                    yield return new SourceTimelineShare
-                    {
-                        TimelineKey = values[0].ToString(),
-                        ShareKey = values[1].ToString(),
-                    };
                 }
             }
         }

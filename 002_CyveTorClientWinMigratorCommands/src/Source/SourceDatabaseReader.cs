@@ -36,7 +36,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     /// enumeration ends or the enumerator is disposed. A caller that stops part way through must
     /// dispose the enumerator, which foreach does, or the file stays open.
     /// </summary>
-    public class SourceDatabaseReader
+    public partial class SourceDatabaseReader
     {
         private readonly string _connectionString;
 
@@ -463,8 +463,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 FROM [Activities] 
 WHERE (([TimelineID] = @TimelineID) AND ([IsBelongsToCommonTimeline] IS NULL)) OR ([IsBelongsToCommonTimeline] IS NOT NULL) ORDER BY [LocalStartTime] ASC";
 
-                    // A null GroupId becomes 0, not null, so 0 means "no group" in the result. The
-                    // CreationType cast does not check the value. The UTC and local start and end
+                    // A null GroupId stays null: the activity has no group. The CreationType cast
+                    // does not check the value. The UTC and local start and end
                     // times, LocalDayOfYearId, Type, CreateType and ContainsUnknownIds must not be
                     // null.
                     var activities = connection.Query(query, r => new SourceActivity
@@ -479,7 +479,7 @@ WHERE (([TimelineID] = @TimelineID) AND ([IsBelongsToCommonTimeline] IS NULL)) O
                         Type = r.GetInt32(7),
                         CreateType = r.GetInt32(8),
                         CreationType = (ConversionCreationTypeEnum)r.GetInt32(9),
-                        GroupId = r.IsDBNull(10) ? 0 : r.GetInt32(10),
+                        GroupId = r.IsDBNull(10) ? (int?)null : r.GetInt32(10),
                         GroupName = r.IsDBNull(11) ? null : r.GetString(11),
                         GroupType = r.IsDBNull(12) ? (int?)null : r.GetInt32(12),
                         GroupKey = r.IsDBNull(13) ? null : r.GetString(13),
@@ -1249,16 +1249,17 @@ FROM [srv.Timesheets]";
                         var queryProjects = @"SELECT [Id], [FreshBooksDailyTimeEntryPerProjectDocumentId], [ProjectId], [ProjectName], [Hours], [TeuxShare], [HoursShareTeux] FROM [FreshBooksDailyTimeEntryPerProjectDocumentProject] WHERE [FreshBooksDailyTimeEntryPerProjectDocumentId] IN (@FreshBooksDailyTimeEntryPerProjectDocumentIds)";
                         var queryEntries = @"SELECT [Id], [FreshBooksDailyTimeEntryPerProjectDocumentProjectId], [DateTimeStart], [DateTimeEnd], [Description], [IsOverrideValue], [Subject], [StateKeyMatchList] FROM [FreshBooksDailyTimeEntryPerProjectDocumentProjectEntry] WHERE [FreshBooksDailyTimeEntryPerProjectDocumentProjectId] IN (@FreshBooksDailyTimeEntryPerProjectDocumentProjectIds)";
                         
-                        connection.Query(queryProjects, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.Project
+                        sourceProjects = connection.Query(queryProjects, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.Project
                         {
                             Id = r.GetInt32(0),
-                            ProjectId = r.IsDBNull(1) ? null : r.GetString(1),
-                            ProjectName = r.IsDBNull(2) ? null : r.GetString(2),
-                            Hours = r.IsDBNull(3) ? (decimal?)null : r.GetDecimal(3),
-                            TeuxShare = r.IsDBNull(4) ? (int?)null : r.GetInt32(4),
-                            HoursShareTeux = r.IsDBNull(5) ? (decimal?)null : r.GetDecimal(5),
+                            FreshBooksDailyTimeEntryPerProjectDocumentId = r.GetInt32(1),
+                            ProjectId = r.IsDBNull(2) ? null : r.GetString(2),
+                            ProjectName = r.IsDBNull(3) ? null : r.GetString(3),
+                            Hours = r.IsDBNull(4) ? (decimal?)null : r.GetDecimal(4),
+                            TeuxShare = r.IsDBNull(5) ? (int?)null : r.GetInt32(5),
+                            HoursShareTeux = r.IsDBNull(6) ? (decimal?)null : r.GetDecimal(6),
                             Entries = new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry[0]
-                        }, new KeyValuePair<string, object>("FreshBooksDailyTimeEntryPerProjectDocumentProjectIds", sourceProjects.Select(i => i.Id).ToArray()));
+                        }, new KeyValuePair<string, object>("FreshBooksDailyTimeEntryPerProjectDocumentIds", sourceFreshBooksDailyTimeEntryPerProjectDocuments.Select(i => i.Id).ToArray())).ToArray();
 
                         connection.Query(queryEntries, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry
                         {

@@ -1,3 +1,6 @@
+using System.Globalization;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Folder;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
 	/// <summary>
@@ -6,16 +9,20 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 	/// </summary>
 	public class SourceFolder
 	{
-		private readonly int _folderId;
-		private readonly string _displayName;
-		private readonly int _color;
-		private readonly string _key;
+		private int _folderId;
+		private string _displayName;
+		private string _color;
+		private string _key;
+
+		public SourceFolder()
+		{
+		}
 
 		public SourceFolder(int folderId, string displayName, int color, string key)
 		{
 			_folderId = folderId;
 			_displayName = displayName;
-			_color = color;
+			_color = color.ToString(CultureInfo.InvariantCulture);
 			_key = key;
 		}
 
@@ -29,14 +36,40 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			get { return _displayName; }
 		}
 
-		public int Color
+		public string Color
 		{
 			get { return _color; }
+			set { _color = value; }
 		}
+
+		/// <summary>
+		/// The row's Id and Name are FolderId and DisplayName.
+		/// </summary>
+		public int Id
+		{
+			get { return _folderId; }
+			set { _folderId = value; }
+		}
+
+		public string Name
+		{
+			get { return _displayName; }
+			set { _displayName = value; }
+		}
+
+		public int TimelineId { get; set; }
+		public int Sequence { get; set; }
+		public EntityType Type { get; set; }
+		public bool IsNested { get; set; }
+		public bool IsCascadeSupported { get; set; }
+		public int? ParentId { get; set; }
+		public string AutoStarts { get; set; }
+		public string AutoStops { get; set; }
 
 		public string Key
 		{
 			get { return _key; }
+			set { _key = value; }
 		}
 	}
 }

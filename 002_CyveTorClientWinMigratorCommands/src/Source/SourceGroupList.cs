@@ -1,8 +1,11 @@
+using System;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Group.SourceGroupListItem;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
 	public class SourceGroupList
 	{
-		private readonly int _groupListId;
+		private int _groupListId;
 		private readonly bool _deleteWhenNotUsed;
 		/// <summary>
 		/// Null means the old list had no colour; a value is carried over unchanged.
@@ -12,7 +15,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		/// The array reference is kept as given, so changes made by the caller after construction
 		/// show through GroupIds.
 		/// </summary>
-		private readonly int[] _groupIds;
+		private int[] _groupIds;
+
+		public SourceGroupList()
+		{
+		}
 
 		public SourceGroupList(int groupListId, bool deleteWhenNotUsed, int? color, int[] groupIds)
 		{
@@ -36,6 +43,30 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		{
 			get { return _color; }
 		}
+
+		/// <summary>
+		/// The row's Id is GroupListId; its one GroupId is GroupIds.
+		/// </summary>
+		public int Id
+		{
+			get { return _groupListId; }
+			set { _groupListId = value; }
+		}
+
+		public int GroupId
+		{
+			get { return _groupIds[0]; }
+			set { _groupIds = new[] { value }; }
+		}
+
+		public string Subject { get; set; }
+		public DateTime UpdatedDateTime { get; set; }
+		public int? StateType { get; set; }
+		public string State { get; set; }
+		public bool? IgnoreStateChecksums { get; set; }
+		public int? CurrentTagId { get; set; }
+		public string CurrentTagSource { get; set; }
+		public SourceGroupListItem[] Items { get; set; }
 
 		public int[] GroupIds
 		{

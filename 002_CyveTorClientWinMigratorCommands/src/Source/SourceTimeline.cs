@@ -6,15 +6,19 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 	/// </summary>
 	public class SourceTimeline
 	{
-		private readonly int _timelineId;
-		private readonly string _typeName;
+		private int _timelineId;
+		private string _typeName;
 		private readonly string _displayName;
-		private readonly int _displayOrder;
+		private int _displayOrder;
 		private readonly string _genericTypeName;
 		private readonly string _sourceTypeName;
 		private readonly string _sourceAddress;
 		private readonly int _updateInterval;
 		private readonly string _textData;
+
+		public SourceTimeline()
+		{
+		}
 
 		/// <summary>
 		/// Several parameters share type string, so a swapped argument still compiles; callers must
@@ -72,6 +76,33 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		{
 			get { return _updateInterval; }
 		}
+
+		/// <summary>
+		/// The row's Id, Name and Sequence are TimelineId, TypeName (the schema name, e.g.
+		/// "CyveTor/Applications") and DisplayOrder.
+		/// </summary>
+		public int Id
+		{
+			get { return _timelineId; }
+			set { _timelineId = value; }
+		}
+
+		public string Name
+		{
+			get { return _typeName; }
+			set { _typeName = value; }
+		}
+
+		public int Sequence
+		{
+			get { return _displayOrder; }
+			set { _displayOrder = value; }
+		}
+
+		public string Color { get; set; }
+		public bool? IsCommon { get; set; }
+		public bool? IsShared { get; set; }
+		public int? ServerId { get; set; }
 
 		public string TextData
 		{

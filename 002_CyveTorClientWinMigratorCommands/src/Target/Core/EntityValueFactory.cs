@@ -87,10 +87,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 			{
 				return null;
 			}
-			// IsIdle is set only on the computer-usage timeline: true when the group's display key
-			// equals Active, ignoring case. Activities there must have a GroupId present in
-			// groupKeyHashes, or this line throws.
-			bool? flag = (timelineType != ChangeLogSchemas.ComputerUsage.Type.Name) ? null : new bool?(ComputerUsageKeys.GetDisplayKeyFromKeyHash(groupKeyHashes[activity.GroupId.Value]).Equals(ComputerUsageKeys.Active, StringComparison.OrdinalIgnoreCase));
+			// IsIdle is set only on the computer-usage timeline: false when the group's display key
+			// equals Active, ignoring case, true otherwise. Activities there must have a GroupId
+			// present in groupKeyHashes, or this line throws.
+			bool? flag = (timelineType != ChangeLogSchemas.ComputerUsage.Type.Name) ? null : new bool?(!ComputerUsageKeys.GetDisplayKeyFromKeyHash(groupKeyHashes[activity.GroupId.Value]).Equals(ComputerUsageKeys.Active, StringComparison.OrdinalIgnoreCase));
 			// Tag activities carry no Name; it resolves to null and is dropped by
 			// CreateNonNullValues.
 			string displayName = (timelineType != ChangeLogSchemas.Tag.Type.Name) ? activity.DisplayName : null;

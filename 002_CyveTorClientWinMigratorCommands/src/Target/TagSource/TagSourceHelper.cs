@@ -40,7 +40,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             CancellationToken cancellationToken)
         {
             SourceTagSourceInstanceCacheDocument[] sourceCacheDocuments =
-                sourceDatabaseReader.GetTagSourceInstanceCacheDocuments(
+                sourceDatabaseReader.IterateSourceTagSourceInstanceCacheDocuments(
                     cancellationToken).ToArray();
 
             // Keys of the map are source instance ids used to find the cache; values become the

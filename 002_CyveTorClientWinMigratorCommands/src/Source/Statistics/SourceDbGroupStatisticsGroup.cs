@@ -1,0 +1,8 @@
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
+{
+    public class SourceDbGroupStatisticsGroup
+    {
+        public int Id { get; set; }
+        public int DayOfStudyKey { get; set; }
+    }
+}

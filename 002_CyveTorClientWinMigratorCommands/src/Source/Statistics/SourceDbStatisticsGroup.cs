@@ -1,0 +1,10 @@
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
+{
+    public class SourceDbStatisticsGroup
+    {
+        public int Status { get; set; }
+        public int ServerId { get; set; }
+        public int Type { get; set; }
+        public string State { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.StartupServices
+{
+    public interface IStartupServiceRegistry
+    {
+        IStartupServiceRegistry Add<T>() where T : IStartupService;
+    }
+}
