@@ -10,7 +10,7 @@ namespace Oblatix.CyveTor.Shared.Json
         public static readonly JsonSerializerSettings Default = new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Ignore,
-            DateParseHandling = DateParseHandling.DateTimeOffset
+            DateParseHandling = DateParseHandling.None
         };
     }
 }
