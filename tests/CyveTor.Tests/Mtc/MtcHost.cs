@@ -38,9 +38,9 @@ namespace CyveTor.Tests.Mtc
 
         private readonly IContainer _container;
 
-        public MtcHost(string dataDir)
+        public MtcHost(string dataDir, string instanceName = "CyveTor")
         {
-            ApplicationSettings = new ApplicationSettings(new StartupArguments(new[] { "/datadir:" + dataDir }, null),
+            ApplicationSettings = new ApplicationSettings(new StartupArguments(new[] { "/datadir:" + dataDir, "/instance:" + instanceName }, null),
                 new CyveTorSettings(), SettingsFileRepositoryFactory.Create);
 
             var builder = new ContainerBuilder();
