@@ -11,7 +11,7 @@ namespace CyveTor.Tests.Migrator
 {
     public class MigratorProgramTests
     {
-        private const string Password = "pa'ss\"word";
+        internal const string Password = "pa'ss\"word";
 
         [Fact]
         public void Migrate_WritesTimelinesAndDocumentsIntoCyveTorCoreDb()
@@ -103,7 +103,7 @@ namespace CyveTor.Tests.Migrator
         /// An .sdf stand-in: an SQLite file keyed with the password, holding the old tables the
         /// migration reads.
         /// </summary>
-        private static string CreateSourceDatabase(string directory)
+        internal static string CreateSourceDatabase(string directory)
         {
             var path = Path.Combine(directory, "old.sdf");
             using (var connection = SQLiteConnectionFactory.Open(path, Password))

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
+using CyveTor.Tests.Migrator;
+using Oblatix.CyveTor.Tracker.Migration;
 using Shared.Storage.SQLite;
 using Xunit;
 
@@ -96,6 +98,54 @@ namespace CyveTor.Tests.Mtc
 
                 mtc.Run("restore", Path.Combine(dir.Path, "missing.db"));
                 Assert.StartsWith("Error restoring database: Backup file does not exist", mtc.Text);
+            }
+        }
+
+        [Fact]
+        public void RestoreFromAnSdfBackupMigratesItWithTheStoredPassword()
+        {
+            using (var dir = new TempFolder())
+            using (var mtc = new MtcHost(Path.Combine(dir.Path, "data")))
+            {
+                var databasePath = Path.Combine(mtc.ApplicationSettings.LocalSettingsFolder, "CyveTorCore.db");
+                CreateDatabase(databasePath, null, "current");
+                mtc.ApplicationSettings.LocalSettings.Password = MigratorProgramTests.Password;
+                var sdf = MigratorProgramTests.CreateSourceDatabase(dir.Path);
+
+                mtc.Run("restore", sdf);
+
+                Assert.Contains("Migration successfull.", mtc.Lines);
+                Assert.Contains("Core database restored successfully!", mtc.Lines);
+                using (var connection = SQLiteConnectionFactory.Open(databasePath, MigratorProgramTests.Password))
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = "SELECT group_concat(SchemaName) FROM Timeline";
+                    Assert.Equal("CyveTor/Applications,CyveTor/Tags", command.ExecuteScalar());
+                }
+                Assert.Equal("current", ReadMarker(databasePath + ".Restore", null));
+            }
+        }
+
+        [Fact]
+        public void RestoreFromAnSdfWithoutTheOldTablesMovesTheDatabasesBack()
+        {
+            using (var dir = new TempFolder())
+            using (var mtc = new MtcHost(dir.Path))
+            {
+                mtc.ApplicationSettings.LocalSettings.Password = "secret";
+                var databasePath = Path.Combine(dir.Path, "CyveTorCore.db");
+                var reportsPath = Path.Combine(dir.Path, "CyveTorReports.db");
+                CreateDatabase(databasePath, "secret", "current");
+                CreateDatabase(reportsPath, "secret", "reports");
+                var sdf = Path.Combine(dir.Path, "empty.sdf");
+                CreateDatabase(sdf, "secret", "no old tables");
+
+                mtc.Run("restore", sdf);
+
+                Assert.Contains("Current databases moved back to original location.", mtc.Lines);
+                Assert.StartsWith(string.Format("Error restoring database: Migrator error. [{0}]", (int)MigratorExitCodes.Error), mtc.Lines.Last());
+                Assert.Equal("current", ReadMarker(databasePath, "secret"));
+                Assert.Equal("reports", ReadMarker(reportsPath, "secret"));
             }
         }
 

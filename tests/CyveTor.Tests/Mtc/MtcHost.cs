@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using Autofac;
 using Oblatix.CyveTor.Common;
@@ -15,6 +16,7 @@ using Oblatix.CyveTor.Mtc.Commands.Restore;
 using Oblatix.CyveTor.Mtc.Commands.SetPassword;
 using Oblatix.CyveTor.Mtc.Outputs;
 using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Logging;
 using Shared.Storage.DatabaseBackup;
 using Shared.Storage.DatabaseEncryption;
 using Shared.Storage.SQLite.DocumentDb;
@@ -61,6 +63,7 @@ namespace CyveTor.Tests.Mtc
             _container = builder.Build();
 
             Output.Outs.Add(this);
+            ApplicationLog.FilePath = Path.Combine(ApplicationSettings.LogsFolder, "Mtc.log");
         }
 
         public ApplicationSettings ApplicationSettings { get; }
@@ -101,6 +104,7 @@ namespace CyveTor.Tests.Mtc
         public void Dispose()
         {
             Output.Outs.Remove(this);
+            ApplicationLog.FilePath = null;
             _container.Dispose();
         }
     }
