@@ -1214,7 +1214,8 @@ FROM [srv.Timesheets]";
 
         /// <summary>
         /// Reads the invoicing-plugin export documents. The documents are read into a list first,
-        /// then their projects are attached by matching on the document id.
+        /// then their projects are attached by matching on the document id, and the projects'
+        /// entries on the project id.
         /// </summary>
         public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> GetFreshBooksDailyTimeEntryPerProjectDocuments(CancellationToken cancellationToken)
         {
@@ -1261,23 +1262,26 @@ FROM [srv.Timesheets]";
                             Entries = new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry[0]
                         }, new KeyValuePair<string, object>("FreshBooksDailyTimeEntryPerProjectDocumentIds", sourceFreshBooksDailyTimeEntryPerProjectDocuments.Select(i => i.Id).ToArray())).ToArray();
 
-                        connection.Query(queryEntries, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry
+                        sourceEntries = connection.Query(queryEntries, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry
                         {
                             Id = r.GetInt32(0),
-                            DateTimeStart = r.IsDBNull(1) ? (DateTime?)null : r.GetDateTime(1),
-                            DateTimeEnd = r.IsDBNull(2) ? (DateTime?)null : r.GetDateTime(2),
-                            Description = r.IsDBNull(3) ? (bool?)null : r.GetBoolean(3),
-                            IsOverrideValue = r.IsDBNull(4) ? (bool?)null : r.GetBoolean(4),
-                            Subject = r.IsDBNull(5) ? (bool?)null : r.GetBoolean(5),
-                            StateKeyMatchList = r.IsDBNull(6) ? (bool?)null : r.GetBoolean(6)
-                        }, new KeyValuePair<string, object>("FreshBooksDailyTimeEntryPerProjectDocumentProjectIds", sourceEntries.Select(i => i.Id).ToArray()));
+                            FreshBooksDailyTimeEntryPerProjectDocumentProjectId = r.GetInt32(1),
+                            DateTimeStart = r.IsDBNull(2) ? (DateTime?)null : r.GetDateTime(2),
+                            DateTimeEnd = r.IsDBNull(3) ? (DateTime?)null : r.GetDateTime(3),
+                            Description = r.IsDBNull(4) ? (bool?)null : r.GetBoolean(4),
+                            IsOverrideValue = r.IsDBNull(5) ? (bool?)null : r.GetBoolean(5),
+                            Subject = r.IsDBNull(6) ? (bool?)null : r.GetBoolean(6),
+                            StateKeyMatchList = r.IsDBNull(7) ? (bool?)null : r.GetBoolean(7)
+                        }, new KeyValuePair<string, object>("FreshBooksDailyTimeEntryPerProjectDocumentProjectIds", sourceProjects.Select(i => i.Id).ToArray())).ToArray();
 
                         foreach (var sourceFreshBooksDailyTimeEntryPerProjectDocument in sourceFreshBooksDailyTimeEntryPerProjectDocuments)
                         {
                             cancellationToken.ThrowIfCancellationRequested();
                             // Each document gets the projects whose document id equals its own, in
-                            // project order. It gets an empty array when none match.
+                            // project order, and each project its entries; empty arrays when none match.
                             sourceFreshBooksDailyTimeEntryPerProjectDocument.Projects = sourceProjects.Where(i => i.FreshBooksDailyTimeEntryPerProjectDocumentId == sourceFreshBooksDailyTimeEntryPerProjectDocument.Id).ToArray();
+                            foreach (var project in sourceFreshBooksDailyTimeEntryPerProjectDocument.Projects)
+                                project.Entries = sourceEntries.Where(i => i.FreshBooksDailyTimeEntryPerProjectDocumentProjectId == project.Id).ToArray();
                             yield return sourceFreshBooksDailyTimeEntryPerProjectDocument;
                         }
                     }

@@ -32,6 +32,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
         public class ProjectEntry
         {
             public int Id { get; set; }
+            public int FreshBooksDailyTimeEntryPerProjectDocumentProjectId { get; set; }
             public DateTime? DateTimeStart { get; set; }
             public DateTime? DateTimeEnd { get; set; }
             public bool? Description { get; set; }
