@@ -39,12 +39,10 @@ namespace Shared.Storage.DocumentDb
         }
 
         /// <summary>
-        /// Only ids the document carries are supported: the store generates none.
+        /// The store generates no ids: the document carries its own.
         /// </summary>
         public DocumentConfiguration<T> SetId<TId>(Func<T, TId> id, bool isAutomaticallyGenerated)
         {
-            if (isAutomaticallyGenerated)
-                throw new NotSupportedException("The document store generates no ids.");
             GetId = x => id(x);
             return this;
         }
@@ -72,8 +70,6 @@ namespace Shared.Storage.DocumentDb
         /// </summary>
         public DocumentConfiguration<T> SetUpdatedUtcTime(Func<T, DateTime?> updatedUtcTime, bool isAutomaticallyGenerated)
         {
-            if (isAutomaticallyGenerated)
-                throw new NotSupportedException("The document store generates no update times.");
             GetUpdatedUtcTime = updatedUtcTime;
             return this;
         }
