@@ -3,7 +3,7 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Activity;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
   /// <summary>
-  /// Immutable record of one tracked activity from the source; the constructor does no validation,
+  /// Record of one tracked activity from the source; the constructor does no validation,
   /// so end before start is not rejected.
   /// </summary>
   public class SourceActivity {
@@ -28,8 +28,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
       TextData = textData;
     }
 
-    public int ActivityId { get; private set; }
-    public string DisplayName { get; private set; }
+    public int ActivityId { get; set; }
+    public string DisplayName { get; set; }
     /// <summary>
     /// Null when the activity has no group link; likewise for GroupListId.
     /// </summary>
@@ -40,28 +40,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source {
     /// </summary>
     public DateTimeOffset StartTime { get; private set; }
     public DateTimeOffset EndTime { get; private set; }
-    public string TextData { get; private set; }
+    public string TextData { get; set; }
 
     /// <summary>
-    /// The row's Id, GroupName and Details are ActivityId, DisplayName and TextData; its local
-    /// times with their distance from the UTC ones are StartTime and EndTime, so the UTC times
-    /// must be set first.
+    /// The row's local times with their distance from the UTC ones are StartTime and EndTime, so
+    /// the UTC times must be set first.
     /// </summary>
-    public int Id {
-      get { return ActivityId; }
-      set { ActivityId = value; }
-    }
-
-    public string GroupName {
-      get { return DisplayName; }
-      set { DisplayName = value; }
-    }
-
-    public string Details {
-      get { return TextData; }
-      set { TextData = value; }
-    }
-
     public DateTime UtcStartTime { get; set; }
     public DateTime UtcEndTime { get; set; }
 

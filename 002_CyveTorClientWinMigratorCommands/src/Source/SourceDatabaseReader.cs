@@ -103,12 +103,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     // OperationCanceledException instead of a shorter list.
                     var sourceTimelines = connection.Query(query, r => new SourceTimeline
                     {
-                        Id = r.GetInt32(0),
-                        Name = r.IsDBNull(1) ? null : r.GetString(1),
+                        TimelineId = r.GetInt32(0),
+                        TypeName = r.IsDBNull(1) ? null : r.GetString(1),
                         Color = r.IsDBNull(2) ? null : r.GetString(2),
                         IsCommon = r.IsDBNull(3) ? (bool?)null : r.GetBoolean(3),
                         IsShared = r.IsDBNull(4) ? (bool?)null : r.GetBoolean(4),
-                        Sequence = r.GetInt32(5),
+                        DisplayOrder = r.GetInt32(5),
                         ServerId = r.IsDBNull(6) ? (int?)null : r.GetInt32(6)
                     }).TakeWhile(t => !cancellationToken.IsCancellationRequested);
 
@@ -145,9 +145,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     // can look like a timeline with fewer folders.
                     var folders = connection.Query(query, r => new SourceFolder
                     {
-                        Id = r.GetInt32(0),
+                        FolderId = r.GetInt32(0),
                         TimelineId = r.GetInt32(1),
-                        Name = r.IsDBNull(2) ? null : r.GetString(2),
+                        DisplayName = r.IsDBNull(2) ? null : r.GetString(2),
                         Color = r.IsDBNull(3) ? null : r.GetString(3),
                         Key = r.GetString(4),
                         Sequence = r.GetInt32(5),
@@ -187,9 +187,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     // placeholder.
                     var folders = connection.Query(query, r => new SourceFolder
                     {
-                        Id = r.GetInt32(0),
+                        FolderId = r.GetInt32(0),
                         TimelineId = r.GetInt32(1),
-                        Name = r.IsDBNull(2) ? null : r.GetString(2),
+                        DisplayName = r.IsDBNull(2) ? null : r.GetString(2),
                         Color = r.IsDBNull(3) ? null : r.GetString(3),
                         Key = r.GetString(4),
                         Sequence = r.GetInt32(5),
@@ -225,9 +225,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
                     var folders = connection.Query(query, r => new SourceFolder
                     {
-                        Id = r.GetInt32(0),
+                        FolderId = r.GetInt32(0),
                         TimelineId = r.GetInt32(1),
-                        Name = r.IsDBNull(2) ? null : r.GetString(2),
+                        DisplayName = r.IsDBNull(2) ? null : r.GetString(2),
                         Color = r.IsDBNull(3) ? null : r.GetString(3),
                         Key = r.GetString(4),
                         Sequence = r.GetInt32(5),
@@ -351,8 +351,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     // connection.
                     var groupLists = connection.Query(queryGroupLists, r => new SourceGroupList
                     {
-                        Id = r.GetInt32(0),
-                        GroupId = r.GetInt32(1),
+                        GroupListId = r.GetInt32(0),
+                        GroupIds = new[] { r.GetInt32(1) },
                         Subject = r.IsDBNull(2) ? null : r.GetString(2),
                         UpdatedDateTime = r.GetDateTime(3),
                         StateType = r.IsDBNull(4) ? (int?)null : r.GetInt32(4),
@@ -414,7 +414,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                         // order. A list with no items gets an empty array, not null. Matching
                         // scans every item for each list, so the cost grows with lists × items.
                         // For example, 1,000 lists and 50,000 items make 50 million comparisons.
-                        groupList.Items = groupListItems.Where(i => i.GroupListId == groupList.Id).ToArray();
+                        groupList.Items = groupListItems.Where(i => i.GroupListId == groupList.GroupListId).ToArray();
                         yield return groupList;
                     }
                 }
@@ -469,7 +469,7 @@ WHERE (([TimelineID] = @TimelineID) AND ([IsBelongsToCommonTimeline] IS NULL)) O
                     // null.
                     var activities = connection.Query(query, r => new SourceActivity
                     {
-                        Id = r.GetInt32(0),
+                        ActivityId = r.GetInt32(0),
                         UtcStartTime = r.GetDateTime(1),
                         UtcEndTime = r.GetDateTime(2),
                         LocalStartTime = r.GetDateTime(3),
@@ -480,11 +480,11 @@ WHERE (([TimelineID] = @TimelineID) AND ([IsBelongsToCommonTimeline] IS NULL)) O
                         CreateType = r.GetInt32(8),
                         CreationType = (ConversionCreationTypeEnum)r.GetInt32(9),
                         GroupId = r.IsDBNull(10) ? (int?)null : r.GetInt32(10),
-                        GroupName = r.IsDBNull(11) ? null : r.GetString(11),
+                        DisplayName = r.IsDBNull(11) ? null : r.GetString(11),
                         GroupType = r.IsDBNull(12) ? (int?)null : r.GetInt32(12),
                         GroupKey = r.IsDBNull(13) ? null : r.GetString(13),
                         GroupTagTreatment = r.IsDBNull(14) ? (int?)null : r.GetInt32(14),
-                        Details = r.IsDBNull(15) ? null : r.GetString(15),
+                        TextData = r.IsDBNull(15) ? null : r.GetString(15),
                         Uids = r.IsDBNull(16) ? null : r.GetString(16),
                         ContainsUnknownIds = r.GetBoolean(17),
                         AdjustedStartTime = r.IsDBNull(18) ? (DateTime?)null : r.GetDateTime(18),

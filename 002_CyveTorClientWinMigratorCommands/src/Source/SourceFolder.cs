@@ -4,7 +4,7 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Folder;
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
 	/// <summary>
-	/// Immutable snapshot of one folder row read from the old database; values are stored exactly
+	/// Snapshot of one folder row read from the old database; values are stored exactly
 	/// as passed, with no validation or null checks.
 	/// </summary>
 	public class SourceFolder
@@ -29,32 +29,19 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int FolderId
 		{
 			get { return _folderId; }
+			set { _folderId = value; }
 		}
 
 		public string DisplayName
 		{
 			get { return _displayName; }
+			set { _displayName = value; }
 		}
 
 		public string Color
 		{
 			get { return _color; }
 			set { _color = value; }
-		}
-
-		/// <summary>
-		/// The row's Id and Name are FolderId and DisplayName.
-		/// </summary>
-		public int Id
-		{
-			get { return _folderId; }
-			set { _folderId = value; }
-		}
-
-		public string Name
-		{
-			get { return _displayName; }
-			set { _displayName = value; }
 		}
 
 		public int TimelineId { get; set; }

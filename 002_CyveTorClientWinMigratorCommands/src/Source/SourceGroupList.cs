@@ -32,6 +32,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int GroupListId
 		{
 			get { return _groupListId; }
+			set { _groupListId = value; }
 		}
 
 		public bool DeleteWhenNotUsed
@@ -42,21 +43,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int? Color
 		{
 			get { return _color; }
-		}
-
-		/// <summary>
-		/// The row's Id is GroupListId; its one GroupId is GroupIds.
-		/// </summary>
-		public int Id
-		{
-			get { return _groupListId; }
-			set { _groupListId = value; }
-		}
-
-		public int GroupId
-		{
-			get { return _groupIds[0]; }
-			set { _groupIds = new[] { value }; }
 		}
 
 		public string Subject { get; set; }
@@ -71,6 +57,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int[] GroupIds
 		{
 			get { return _groupIds; }
+			set { _groupIds = value; }
 		}
 	}
 }

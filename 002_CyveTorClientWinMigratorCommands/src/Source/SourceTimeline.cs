@@ -1,7 +1,7 @@
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
 	/// <summary>
-	/// Immutable snapshot of one timeline row from the old database. Every argument is stored as
+	/// Snapshot of one timeline row from the old database. Every argument is stored as
 	/// passed; strings may be null and no range is enforced on DisplayOrder or UpdateInterval.
 	/// </summary>
 	public class SourceTimeline
@@ -40,11 +40,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int TimelineId
 		{
 			get { return _timelineId; }
+			set { _timelineId = value; }
 		}
 
 		public string TypeName
 		{
 			get { return _typeName; }
+			set { _typeName = value; }
 		}
 
 		public string DisplayName
@@ -55,6 +57,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int DisplayOrder
 		{
 			get { return _displayOrder; }
+			set { _displayOrder = value; }
 		}
 
 		public string GenericTypeName
@@ -75,28 +78,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public int UpdateInterval
 		{
 			get { return _updateInterval; }
-		}
-
-		/// <summary>
-		/// The row's Id, Name and Sequence are TimelineId, TypeName (the schema name, e.g.
-		/// "CyveTor/Applications") and DisplayOrder.
-		/// </summary>
-		public int Id
-		{
-			get { return _timelineId; }
-			set { _timelineId = value; }
-		}
-
-		public string Name
-		{
-			get { return _typeName; }
-			set { _typeName = value; }
-		}
-
-		public int Sequence
-		{
-			get { return _displayOrder; }
-			set { _displayOrder = value; }
 		}
 
 		public string Color { get; set; }
