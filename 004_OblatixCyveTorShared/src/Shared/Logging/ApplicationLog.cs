@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 namespace Oblatix.CyveTor.Shared.Logging
 {
@@ -24,9 +25,13 @@ namespace Oblatix.CyveTor.Shared.Logging
             Write("ERROR", exception.ToString());
         }
 
+        /// <summary>
+        /// The program and its version; not its arguments, which may hold a password.
+        /// </summary>
         public static void WriteStartupInfo()
         {
-            WriteInfo("Started: {0}", Environment.CommandLine);
+            var program = Assembly.GetEntryAssembly()?.GetName();
+            WriteInfo("Started {0} {1} on {2}", program?.Name, program?.Version, Environment.OSVersion);
         }
 
         private static void Write(string level, string text)
