@@ -119,10 +119,11 @@ namespace Oblatix.CyveTor.Mtc
 
         public void WriteLine(string format, params object[] args)
         {
+            var text = args.Length == 0 ? format : string.Format(format, args);
             if (_buffer != null)
-                _buffer.Add(string.Format(format, args));
+                _buffer.Add(text);
             else
-                Write(string.Format(format, args));
+                Write(text);
         }
 
         /// <summary>

@@ -160,11 +160,13 @@ namespace Oblatix.CyveTor.Mtc
                     Output.WriteLine("Error executing command: {0}", ex.Message);
                     Output.WriteLine("See log for more details: {0}", ApplicationLog.FilePath);
                     Output.FlushBuffer();
+                    _outputWindow?.AllowClose(null);
                 }
             }
             catch (Exception ex)
             {
                 Output.WriteLine(ex.ToString());
+                _outputWindow?.AllowClose(null);
             }
 
             // Keeps the process running until the window closes; in console mode Main returns

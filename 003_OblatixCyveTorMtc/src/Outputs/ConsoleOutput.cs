@@ -4,13 +4,14 @@ using Oblatix.CyveTor.Shared.Helpers;
 namespace Oblatix.CyveTor.Mtc.Outputs
 {
     /// <summary>
-    /// Writes straight to the console; buffering and console mode do nothing here.
+    /// Writes straight to the console, text without arguments as it is; buffering and console mode
+    /// do nothing here.
     /// </summary>
     public class ConsoleOutput : IOutput
     {
         public void WriteLine(string format, params object[] args)
         {
-            Console.WriteLine(format, args);
+            Console.WriteLine(args.Length == 0 ? format : string.Format(format, args));
         }
 
         public void StartBuffer()

@@ -1,7 +1,8 @@
 namespace Oblatix.CyveTor.Mtc.Outputs
 {
     /// <summary>
-    /// Output sink for commands; WriteLine takes a composite format with arguments.
+    /// Output sink for commands; WriteLine takes a composite format with arguments, or plain text
+    /// without them.
     /// </summary>
     public interface IOutput
     {

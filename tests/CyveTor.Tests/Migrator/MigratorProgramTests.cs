@@ -103,10 +103,10 @@ namespace CyveTor.Tests.Migrator
         /// An .sdf stand-in: an SQLite file keyed with the password, holding the old tables the
         /// migration reads.
         /// </summary>
-        internal static string CreateSourceDatabase(string directory)
+        internal static string CreateSourceDatabase(string directory, string password = Password)
         {
             var path = Path.Combine(directory, "old.sdf");
-            using (var connection = SQLiteConnectionFactory.Open(path, Password))
+            using (var connection = SQLiteConnectionFactory.Open(path, password))
             {
                 Execute(connection, @"
 CREATE TABLE ctlSettings (Id TEXT, Settings TEXT, Value TEXT);

@@ -85,7 +85,7 @@ namespace CyveTor.Tests.Mtc
             using (var mtc = new MtcHost(dir.Path))
             {
                 var databasePath = Path.Combine(dir.Path, "CyveTorCore.db");
-                var backupPath = Path.Combine(dir.Path, "backup.db");
+                var backupPath = Path.Combine(dir.Path, "backup {1}.db");
                 CreateDatabase(databasePath, null, "current");
                 File.WriteAllText(databasePath + ".Restore", "an earlier leftover");
                 CreateDatabase(backupPath, null, "backup");
@@ -146,6 +146,15 @@ namespace CyveTor.Tests.Mtc
                 Assert.StartsWith(string.Format("Error restoring database: Migrator error. [{0}]", (int)MigratorExitCodes.Error), mtc.Lines.Last());
                 Assert.Equal("current", ReadMarker(databasePath, "secret"));
                 Assert.Equal("reports", ReadMarker(reportsPath, "secret"));
+
+                // The .sdf migrates without a password, but the change of the stored one cannot
+                // be saved after the migrated database took the core database's place.
+                Directory.CreateDirectory(Path.Combine(dir.Path, "LocalSettings.json"));
+                mtc.Run("restore", MigratorProgramTests.CreateSourceDatabase(dir.Path, null));
+
+                Assert.Contains("Current databases moved back to original location.", mtc.Lines);
+                Assert.StartsWith("Error restoring database: Access to the path", mtc.Lines.Last());
+                Assert.Equal("current", ReadMarker(databasePath, "secret"));
             }
         }
 

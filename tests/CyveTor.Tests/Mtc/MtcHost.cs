@@ -28,7 +28,8 @@ namespace CyveTor.Tests.Mtc
 {
     /// <summary>
     /// mtc's container as Program and MtcModule build it (MtcModule's type scan cannot run under
-    /// Mono, which has no WPF), with a data folder of the test's own and Output captured.
+    /// Mono, which has no WPF), with a data folder of the test's own and Output captured; Output
+    /// also goes to the console through mtc's own ConsoleOutput, as in mtc's console mode.
     /// </summary>
     public sealed class MtcHost : IOutput, IDisposable
     {
@@ -39,6 +40,7 @@ namespace CyveTor.Tests.Mtc
         };
 
         private readonly IContainer _container;
+        private readonly ConsoleOutput _consoleOutput = new ConsoleOutput();
 
         public MtcHost(string dataDir, string instanceName = "CyveTor")
         {
@@ -63,6 +65,7 @@ namespace CyveTor.Tests.Mtc
             _container = builder.Build();
 
             Output.Outs.Add(this);
+            Output.Outs.Add(_consoleOutput);
             ApplicationLog.FilePath = Path.Combine(ApplicationSettings.LogsFolder, "Mtc.log");
         }
 
@@ -104,6 +107,7 @@ namespace CyveTor.Tests.Mtc
         public void Dispose()
         {
             Output.Outs.Remove(this);
+            Output.Outs.Remove(_consoleOutput);
             ApplicationLog.FilePath = null;
             _container.Dispose();
         }

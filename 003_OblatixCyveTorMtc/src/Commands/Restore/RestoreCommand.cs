@@ -181,7 +181,8 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
         }
         catch (Exception)
         {
-          // Restore back original file
+          // Restore back original file, in place of any core database the copy or migration made
+          File.Delete(databasePath);
           File.Move(temporaryDatabasePath, databasePath);
           if (File.Exists(temporaryReportsDatabasePath))
           {
@@ -239,8 +240,8 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
 
     private static bool MoveDatabaseFile(string databasePath, string temporaryDatabasePath, string databaseType)
     {
-      // Three attempts five seconds apart give a running instance time to release the file; the
-      // last failure is rethrown.
+      // Three attempts five seconds apart give a running instance time to release the file; after
+      // the last failure it returns false.
       const int attemptsNum = 3;
       if (File.Exists(databasePath))
       {
@@ -255,8 +256,8 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
           catch (IOException ex)
           {
             var attemptsLeft = attemptsNum - i - 1;
-            if (attemptsLeft == 0) throw;
             ApplicationLog.WriteError(ex);
+            if (attemptsLeft == 0) return false;
             Output.WriteLine(string.Format("Unable to move {0} database. Please make sure CyveTor is not running.\nRetrying in 5 seconds. {1} {2} left.", databaseType, attemptsLeft, attemptsLeft == 1 ? "attempt" : "attempts"));
             Thread.Sleep(5000);
           }
