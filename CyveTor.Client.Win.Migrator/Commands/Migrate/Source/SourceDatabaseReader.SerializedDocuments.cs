@@ -18,7 +18,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceTagSourceInstanceCacheDocument> IterateSourceTagSourceInstanceCacheDocuments(CancellationToken cancellationToken)
         {
-            using (Profiler.Task("SourceDaoreader.GetSourceTagSourceInstanceCacheDocuments"))
+            using (Profiler.Task("SourceDatabaseReader.GetSourceTagSourceInstanceCacheDocuments"))
             using (var connection = CreateOpenedConnection(cancellationToken))
             {
                 // The token is checked here, once, before the query starts. The loop below does
@@ -40,7 +40,7 @@ FROM TagSourceInstanceCacheDocument;
 
         public IEnumerable<SourceServerDocument> IterateSourceServerDocuments(CancellationToken cancellationToken)
         {
-            using (Profiler.Task("SourceDaoreader.GetSourceServerDocuments"))
+            using (Profiler.Task("SourceDatabaseReader.GetSourceServerDocuments"))
             using (var connection = CreateOpenedConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
