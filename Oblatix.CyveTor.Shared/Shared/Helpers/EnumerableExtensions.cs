@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Oblatix.CyveTor.Shared.Helpers
 {
@@ -12,11 +11,6 @@ namespace Oblatix.CyveTor.Shared.Helpers
             {
                 action(item);
             }
-        }
-
-        public static IEnumerable<T> Append<T>(this IEnumerable<T> items, IEnumerable<T> more)
-        {
-            return items.Concat(more);
         }
     }
 }

@@ -11,71 +11,45 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 	{
 		public static EntityValues CreateFolder(string timelineType, SourceFolder folder)
 		{
-			string text;
-			string text2;
-			string text3;
-			EntityValueFactory.CreateFolderValues(timelineType, folder, out text, out text2, out text3);
-			KeyValuePair<string, object>[] array = new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Name", text2),
-				new KeyValuePair<string, object>("DisplayName", text3),
-				new KeyValuePair<string, object>("Color", folder.Color.ToRgbString()),
-				new KeyValuePair<string, object>("Key", text)
-			};
+			CreateFolderValues(timelineType, folder, out var key, out var name, out var displayName);
 			// CreateNonNullValues drops null entries, so a null DisplayName is left out rather
 			// than stored.
-			return EntityValues.CreateNonNullValues(array);
+			return EntityValues.CreateNonNullValues(new[]
+			{
+				new KeyValuePair<string, object>("Name", name),
+				new KeyValuePair<string, object>("DisplayName", displayName),
+				new KeyValuePair<string, object>("Color", folder.Color.ToRgbString()),
+				new KeyValuePair<string, object>("Key", key)
+			});
 		}
 
 		public static EntityValues CreateGroup(string timelineType, SourceGroup group, Dictionary<int, int> folderIdMap)
 		{
-			string text;
-			string text2;
-			string text3;
-			KeyValuePair<string, object>[] array;
-			EntityValueFactory.CreateGroupValues(timelineType, group, out text, out text2, out text3, out array);
-			IEnumerable<KeyValuePair<string, object>> enumerable = array.Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Name", text2)
-			}).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Color", group.Color.ToRgbString())
-			}).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("SkipColor", group.SkipColor)
-			}).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Icon16", group.Icon16)
-			}).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Icon32", group.Icon32)
-			});
-			KeyValuePair<string, object>[] array2 = new KeyValuePair<string, object>[1];
-			// A folder id absent from folderIdMap throws; a null FolderId simply omits the field.
-			array2[0] = new KeyValuePair<string, object>("FolderId", (group.FolderId != null) ? new int?(folderIdMap[group.FolderId.Value]) : null);
-			IEnumerable<KeyValuePair<string, object>> enumerable2 = enumerable.Append(array2).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Key", text)
-			}).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("DisplayName", text3)
-			});
-			KeyValuePair<string, object>[] array3 = new KeyValuePair<string, object>[1];
-			// DeleteWhenNotUsed is written only when false; null for true leaves the field out, so
-			// true is the implied default.
-			array3[0] = new KeyValuePair<string, object>("DeleteWhenNotUsed", group.DeleteWhenNotUsed ? null : new bool?(false));
-			return EntityValues.CreateNonNullValues(enumerable2.Append(array3).ToArray<KeyValuePair<string, object>>());
+			CreateGroupValues(timelineType, group, out var key, out var name, out var displayName, out var values);
+			return EntityValues.CreateNonNullValues(values
+				.Append(new KeyValuePair<string, object>("Name", name))
+				.Append(new KeyValuePair<string, object>("Color", group.Color.ToRgbString()))
+				.Append(new KeyValuePair<string, object>("SkipColor", group.SkipColor))
+				.Append(new KeyValuePair<string, object>("Icon16", group.Icon16))
+				.Append(new KeyValuePair<string, object>("Icon32", group.Icon32))
+				// A folder id absent from folderIdMap throws; a null FolderId simply omits the field.
+				.Append(new KeyValuePair<string, object>("FolderId", (group.FolderId != null) ? new int?(folderIdMap[group.FolderId.Value]) : null))
+				.Append(new KeyValuePair<string, object>("Key", key))
+				.Append(new KeyValuePair<string, object>("DisplayName", displayName))
+				// DeleteWhenNotUsed is written only when false; null for true leaves the field out, so
+				// true is the implied default.
+				.Append(new KeyValuePair<string, object>("DeleteWhenNotUsed", group.DeleteWhenNotUsed ? null : new bool?(false)))
+				.ToArray());
 		}
 
 		public static EntityValues CreateGroupList(SourceGroupList groupList, Dictionary<int, int> groupIdMap)
 		{
-			KeyValuePair<string, object>[] array = new KeyValuePair<string, object>[3];
-			array[0] = new KeyValuePair<string, object>("Color", (groupList.Color == null) ? null : groupList.Color.Value.ToRgbString());
-			array[1] = new KeyValuePair<string, object>("GroupIds", groupList.GroupIds.Select((int id) => groupIdMap[id]).ToArray<int>());
-			KeyValuePair<string, object> keyValuePair = new KeyValuePair<string, object>("DeleteWhenNotUsed", groupList.DeleteWhenNotUsed ? null : new bool?(false));
-			array[2] = keyValuePair;
-			KeyValuePair<string, object>[] array2 = array;
-			return EntityValues.CreateNonNullValues(array2);
+			return EntityValues.CreateNonNullValues(new[]
+			{
+				new KeyValuePair<string, object>("Color", (groupList.Color == null) ? null : groupList.Color.Value.ToRgbString()),
+				new KeyValuePair<string, object>("GroupIds", groupList.GroupIds.Select(id => groupIdMap[id]).ToArray()),
+				new KeyValuePair<string, object>("DeleteWhenNotUsed", groupList.DeleteWhenNotUsed ? null : new bool?(false))
+			});
 		}
 
 		public static EntityValues CreateActivity(string timelineType, SourceActivity activity, Dictionary<int, string> groupKeyHashes, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, int> relatedActivityIdMap)
@@ -90,100 +64,88 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 			// IsIdle is set only on the computer-usage timeline: false when the group's display key
 			// equals Active, ignoring case, true otherwise. Activities there must have a GroupId
 			// present in groupKeyHashes, or this line throws.
-			bool? flag = (timelineType != ChangeLogSchemas.ComputerUsage.Type.Name) ? null : new bool?(!ComputerUsageKeys.GetDisplayKeyFromKeyHash(groupKeyHashes[activity.GroupId.Value]).Equals(ComputerUsageKeys.Active, StringComparison.OrdinalIgnoreCase));
+			bool? isIdle = (timelineType != ChangeLogSchemas.ComputerUsage.Type.Name) ? null : new bool?(!ComputerUsageKeys.GetDisplayKeyFromKeyHash(groupKeyHashes[activity.GroupId.Value]).Equals(ComputerUsageKeys.Active, StringComparison.OrdinalIgnoreCase));
 			// Tag activities carry no Name; it resolves to null and is dropped by
 			// CreateNonNullValues.
 			string displayName = (timelineType != ChangeLogSchemas.Tag.Type.Name) ? activity.DisplayName : null;
-			IEnumerable<KeyValuePair<string, object>> enumerable = SourceEntityTextDataHelper.GetMappedValuesFromTextData(activity.TextData, relatedActivityIdMap).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("Name", displayName)
-			});
-			KeyValuePair<string, object>[] array = new KeyValuePair<string, object>[1];
-			// Each id map must contain every referenced old id; a missing id throws
-			// KeyNotFoundException instead of writing a dangling reference.
-			array[0] = new KeyValuePair<string, object>("GroupId", (activity.GroupId != null) ? new int?(groupIdMap[activity.GroupId.Value]) : null);
-			IEnumerable<KeyValuePair<string, object>> enumerable2 = enumerable.Append(array);
-			KeyValuePair<string, object>[] array2 = new KeyValuePair<string, object>[1];
-			array2[0] = new KeyValuePair<string, object>("GroupListId", (activity.GroupListId != null) ? new int?(groupListIdMap[activity.GroupListId.Value]) : null);
-			return EntityValues.CreateNonNullValues(enumerable2.Append(array2).Append(new KeyValuePair<string, object>[]
-			{
-				new KeyValuePair<string, object>("IsIdle", flag)
-			}).Append(new KeyValuePair<string, object>[]
-			{
-				activityTimeInterval.CreateFieldValue()
-			}).ToArray<KeyValuePair<string, object>>());
+			return EntityValues.CreateNonNullValues(SourceEntityTextDataHelper.GetMappedValuesFromTextData(activity.TextData, relatedActivityIdMap)
+				.Append(new KeyValuePair<string, object>("Name", displayName))
+				// Each id map must contain every referenced old id; a missing id throws
+				// KeyNotFoundException instead of writing a dangling reference.
+				.Append(new KeyValuePair<string, object>("GroupId", (activity.GroupId != null) ? new int?(groupIdMap[activity.GroupId.Value]) : null))
+				.Append(new KeyValuePair<string, object>("GroupListId", (activity.GroupListId != null) ? new int?(groupListIdMap[activity.GroupListId.Value]) : null))
+				.Append(new KeyValuePair<string, object>("IsIdle", isIdle))
+				.Append(activityTimeInterval.CreateFieldValue())
+				.ToArray());
 		}
 
 		public static void CreateFolderValues(string timelineType, SourceFolder folder, out string key, out string name, out string displayName)
 		{
 			if (timelineType == ChangeLogSchemas.Document.Type.Name)
 			{
-				key = (DocumentFolderKeys.GetDisplayKeyFromKeyHash(folder.Key) ?? folder.DisplayName);
-				name = (DocumentFolderKeys.GetDisplayNameFromKeyHash(folder.Key) ?? folder.DisplayName);
+				key = DocumentFolderKeys.GetDisplayKeyFromKeyHash(folder.Key) ?? folder.DisplayName;
+				name = DocumentFolderKeys.GetDisplayNameFromKeyHash(folder.Key) ?? folder.DisplayName;
 				// For documents, DisplayName is kept only when the key hash resolves to a name and
 				// the folder's own DisplayName is not empty; otherwise it would duplicate the name
 				// fallback.
-				displayName = ((DocumentFolderKeys.GetDisplayNameFromKeyHash(folder.Key) != null && folder.DisplayName != "") ? folder.DisplayName : null);
+				displayName = (DocumentFolderKeys.GetDisplayNameFromKeyHash(folder.Key) != null && folder.DisplayName != "") ? folder.DisplayName : null;
 				return;
 			}
 			// Non-document folders use DisplayName as both key and name.
-			key = (name = folder.DisplayName);
+			key = name = folder.DisplayName;
 			displayName = null;
 		}
 
 		public static void CreateGroupValues(string timelineType, SourceGroup group, out string key, out string name, out string displayName, out KeyValuePair<string, object>[] values)
 		{
 			// Group text data never references related activities, so an empty id map is passed.
-			values = SourceEntityTextDataHelper.GetMappedValuesFromTextData(group.TextData, new Dictionary<int, int>()).ToArray<KeyValuePair<string, object>>();
+			values = SourceEntityTextDataHelper.GetMappedValuesFromTextData(group.TextData, new Dictionary<int, int>()).ToArray();
 			if (timelineType == ChangeLogSchemas.ComputerUsage.Type.Name)
 			{
-				key = (ComputerUsageKeys.GetDisplayKeyFromKeyHash(group.Key) ?? group.DisplayName);
-				name = (ComputerUsageKeys.GetDisplayNameFromKeyHash(group.Key) ?? group.DisplayName);
+				key = ComputerUsageKeys.GetDisplayKeyFromKeyHash(group.Key) ?? group.DisplayName;
+				name = ComputerUsageKeys.GetDisplayNameFromKeyHash(group.Key) ?? group.DisplayName;
 				// DisplayName is kept only when it is non-empty and differs from the resolved
 				// name, so the entity carries no redundant display name.
-				string text = (!string.IsNullOrEmpty(group.DisplayName) && name != group.DisplayName) ? group.DisplayName : null;
-				displayName = text;
+				displayName = (!string.IsNullOrEmpty(group.DisplayName) && name != group.DisplayName) ? group.DisplayName : null;
 			}
 			else if (timelineType != ChangeLogSchemas.Application.Type.Name)
 			{
 				if (timelineType != ChangeLogSchemas.Document.Type.Name)
 				{
-					key = (name = group.DisplayName);
+					key = name = group.DisplayName;
 					displayName = null;
 				}
 				else
 				{
 					// SingleOrDefault throws if the text data holds the same field twice; a
 					// missing "_keyHash" gives an empty key, not null.
-					key = ((string)values.SingleOrDefault((KeyValuePair<string, object> kv) => kv.Key == "_keyHash").Value ?? string.Empty);
-					name = ((string)values.SingleOrDefault((KeyValuePair<string, object> kv) => kv.Key == "Name").Value ?? group.DisplayName);
-					string text2 = (!string.IsNullOrEmpty(group.DisplayName) && name != group.DisplayName) ? group.DisplayName : null;
-					displayName = text2;
+					key = (string)values.SingleOrDefault(kv => kv.Key == "_keyHash").Value ?? string.Empty;
+					name = (string)values.SingleOrDefault(kv => kv.Key == "Name").Value ?? group.DisplayName;
+					displayName = (!string.IsNullOrEmpty(group.DisplayName) && name != group.DisplayName) ? group.DisplayName : null;
 				}
 			}
 			else
 			{
-				string text3 = (string)values.SingleOrDefault((KeyValuePair<string, object> kv) => kv.Key == "_executableName").Value;
-				string text4 = (string)values.SingleOrDefault((KeyValuePair<string, object> kv) => kv.Key == "_executableProduct").Value;
-				string text5 = (string)values.SingleOrDefault((KeyValuePair<string, object> kv) => kv.Key == "Name").Value;
+				string executableName = (string)values.SingleOrDefault(kv => kv.Key == "_executableName").Value;
+				string executableProduct = (string)values.SingleOrDefault(kv => kv.Key == "_executableProduct").Value;
+				string textDataName = (string)values.SingleOrDefault(kv => kv.Key == "Name").Value;
 				// Application key is "<executable>|<product>", falling back to the text-data name
 				// when the product is null or empty; a missing executable leaves the key starting
 				// with "|".
-				key = string.Format("{0}|{1}", text3, string.IsNullOrEmpty(text4) ? text5 : text4);
-				name = (text5 ?? group.DisplayName);
-				string text6 = (!string.IsNullOrEmpty(group.DisplayName) && name != group.DisplayName) ? group.DisplayName : null;
-				displayName = text6;
-				if (text4 != null)
+				key = string.Format("{0}|{1}", executableName, string.IsNullOrEmpty(executableProduct) ? textDataName : executableProduct);
+				name = textDataName ?? group.DisplayName;
+				displayName = (!string.IsNullOrEmpty(group.DisplayName) && name != group.DisplayName) ? group.DisplayName : null;
+				if (executableProduct != null)
 				{
 					// The product is stripped only when it was present, since it has already been
 					// folded into the key, e.g. "app.exe|Product".
-					values = values.Where((KeyValuePair<string, object> kv) => kv.Key != "_executableProduct").ToArray<KeyValuePair<string, object>>();
+					values = values.Where(kv => kv.Key != "_executableProduct").ToArray();
 				}
 			}
 			// "Name" is dropped from the text-data values in every branch, because the caller
 			// appends its own "Name" entry built from the name worked out above; keeping both
 			// would give two "Name" fields.
-			values = values.Where((KeyValuePair<string, object> kv) => kv.Key != "Name").ToArray<KeyValuePair<string, object>>();
+			values = values.Where(kv => kv.Key != "Name").ToArray();
 		}
 	}
 }
