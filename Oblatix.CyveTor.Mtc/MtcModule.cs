@@ -43,11 +43,11 @@ namespace Oblatix.CyveTor.Mtc
             builder.RegisterModule<MessagingModule>();
         }
 
-         /// <summary>
-         /// Only public, non-abstract classes qualify; an internal command class would not be
-         /// found.
-         /// </summary>
-         private Type[] FindCommandTypes(Assembly assembly)
+        /// <summary>
+        /// Only public, non-abstract classes qualify; an internal command class would not be
+        /// found.
+        /// </summary>
+        private Type[] FindCommandTypes(Assembly assembly)
         {
             return assembly.GetExportedTypes()
                 .Where(t => t.IsClass && t.IsAbstract == false && t.ImplementsInterface<ICommand>())

@@ -263,7 +263,7 @@ namespace Oblatix.CyveTor.Mtc
             var cyveTorSettings = CyveTorSettings.Load();
             string startupArgsOverrideFilePath = cyveTorSettings.StartupArguments?.Value;
             SystemInfo.Current = new WindowsSystemInfo(args.AllArguments, startupArgsOverrideFilePath, null, null);
-            _applicationSettings = new ApplicationSettings(new Oblatix.CyveTor.Common.StartupArguments(args.AllArguments, startupArgsOverrideFilePath),
+            _applicationSettings = new ApplicationSettings(new StartupArguments(args.AllArguments, startupArgsOverrideFilePath),
                 cyveTorSettings,
                 SettingsFileRepositoryFactory.Create);
 
@@ -300,7 +300,7 @@ namespace Oblatix.CyveTor.Mtc
             builder.RegisterInstance(_globalAppSettings);
             builder.Register(c => _globalAppSettings.GetSnapshot())
                 .SingleInstance();
-                builder.RegisterInstance(SynchronizationContext.Current);
+            builder.RegisterInstance(SynchronizationContext.Current);
             builder.RegisterModule(new CommonOModule());
 
             // The container registers itself; the lambda reads the variable when resolved, by

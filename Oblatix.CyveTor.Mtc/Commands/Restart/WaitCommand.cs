@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Oblatix.CyveTor.Common;
-using Oblatix.CyveTor.Mtc.Commands.Restore;
 
 namespace Oblatix.CyveTor.Mtc.Commands.Restart
 {
@@ -13,7 +12,6 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restart
   /// </summary>
   public class WaitCommand : ICommand
   {
-    private CancellationToken _cancellationToken;
     private readonly ApplicationSettings _applicationSettings;
     private readonly CommandExecutionContext _executionContext;
     public string Info

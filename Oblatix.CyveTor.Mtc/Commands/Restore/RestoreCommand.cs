@@ -207,7 +207,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
     {
       // Every path and the password are quoted because they may contain spaces or quotes.
       string migratorArgs = String.Format("migrate -d {0} -l {1} -t {2} ", QuoteArgument(databaseDirectory), QuoteArgument(Path.GetDirectoryName(ApplicationLog.FilePath)), QuoteArgument(temporaryDirectory)) + String.Format("-s {0}", QuoteArgument(arguments.BackupFilePath));
-      if (!String.IsNullOrEmpty(password) && !String.IsNullOrEmpty(password))
+      if (!String.IsNullOrEmpty(password))
       {
         migratorArgs = String.Format("{0} -pwd {1}", migratorArgs, QuoteArgument(password));
       }
@@ -215,7 +215,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
       return ConsoleAppRunner.RunAsync(
         si =>
         {
-          var migratorDir = Path.Combine(Oblatix.CyveTor.Shared.Paths.ApplicationDir, "Migrator");
+          var migratorDir = Path.Combine(Paths.ApplicationDir, "Migrator");
           si.FileName = Path.Combine(migratorDir, "CyveTorClientMigrator.exe");
           si.Arguments = migratorArgs;
           si.WorkingDirectory = migratorDir;

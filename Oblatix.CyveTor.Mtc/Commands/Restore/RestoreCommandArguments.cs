@@ -82,10 +82,10 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
 
     private static string GetArgumentValue(string arg)
     {
-      var delimeter = arg.IndexOf(':');
-      if (delimeter != -1)
+      var delimiter = arg.IndexOf(':');
+      if (delimiter != -1)
       {
-        var value = arg.Substring(delimeter + 1);
+        var value = arg.Substring(delimiter + 1);
         if (value.Trim() != "")
         {
           return value.Trim();

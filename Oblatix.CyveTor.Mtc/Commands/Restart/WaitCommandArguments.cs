@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Oblatix.CyveTor.Mtc.Commands.Restore
+namespace Oblatix.CyveTor.Mtc.Commands.Restart
 {
   public class WaitCommandArguments
   {
@@ -61,10 +61,10 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
     /// </summary>
     private static string GetArgumentValue(string arg)
     {
-      var delimeter = arg.IndexOf(':');
-      if (delimeter != -1)
+      var delimiter = arg.IndexOf(':');
+      if (delimiter != -1)
       {
-        var value = arg.Substring(delimeter + 1);
+        var value = arg.Substring(delimiter + 1);
         if (value.Trim() != "")
         {
           return value.Trim();
