@@ -7,7 +7,6 @@ using Oblatix.CyveTor.Shared.Database;
 using Oblatix.CyveTor.Shared.Json;
 using Oblatix.CyveTor.Shared.Profiling;
 using Newtonsoft.Json;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Activity;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Folder;
@@ -1243,14 +1242,10 @@ FROM [srv.Timesheets]";
                             Projects = new SourceFreshBooksDailyTimeEntryPerProjectDocument.Project[0]
                         }).TakeWhile(i => !cancellationToken.IsCancellationRequested).ToList();
 
-                        var sourceProjects = sourceFreshBooksDailyTimeEntryPerProjectDocuments.SelectMany(i => i.Projects, (i, ii) => ii).Distinct().ToArray();
-
-                        var sourceEntries = sourceProjects.SelectMany(i => i.Entries, (i, ii) => ii).Distinct().ToArray();
-
                         var queryProjects = @"SELECT [Id], [FreshBooksDailyTimeEntryPerProjectDocumentId], [ProjectId], [ProjectName], [Hours], [TeuxShare], [HoursShareTeux] FROM [FreshBooksDailyTimeEntryPerProjectDocumentProject] WHERE [FreshBooksDailyTimeEntryPerProjectDocumentId] IN (@FreshBooksDailyTimeEntryPerProjectDocumentIds)";
                         var queryEntries = @"SELECT [Id], [FreshBooksDailyTimeEntryPerProjectDocumentProjectId], [DateTimeStart], [DateTimeEnd], [Description], [IsOverrideValue], [Subject], [StateKeyMatchList] FROM [FreshBooksDailyTimeEntryPerProjectDocumentProjectEntry] WHERE [FreshBooksDailyTimeEntryPerProjectDocumentProjectId] IN (@FreshBooksDailyTimeEntryPerProjectDocumentProjectIds)";
                         
-                        sourceProjects = connection.Query(queryProjects, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.Project
+                        var sourceProjects = connection.Query(queryProjects, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.Project
                         {
                             Id = r.GetInt32(0),
                             FreshBooksDailyTimeEntryPerProjectDocumentId = r.GetInt32(1),
@@ -1262,7 +1257,7 @@ FROM [srv.Timesheets]";
                             Entries = new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry[0]
                         }, new KeyValuePair<string, object>("FreshBooksDailyTimeEntryPerProjectDocumentIds", sourceFreshBooksDailyTimeEntryPerProjectDocuments.Select(i => i.Id).ToArray())).ToArray();
 
-                        sourceEntries = connection.Query(queryEntries, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry
+                        var sourceEntries = connection.Query(queryEntries, r => new SourceFreshBooksDailyTimeEntryPerProjectDocument.ProjectEntry
                         {
                             Id = r.GetInt32(0),
                             FreshBooksDailyTimeEntryPerProjectDocumentProjectId = r.GetInt32(1),
