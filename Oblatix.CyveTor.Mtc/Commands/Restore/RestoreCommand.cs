@@ -161,7 +161,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.Restore
 
             // A cancelled dialog leaves the mismatch code in result, so it ends up here as an
             // error.
-            if (result != 0)
+            if (result != (int)MigratorExitCodes.Success)
               throw new InvalidOperationException(String.Format("Migrator error. [{0}]", result));
 
             // Saves the password that worked so the application can open the migrated database.
