@@ -111,8 +111,6 @@ namespace Oblatix.CyveTor.Mtc
         {
             if (CloseButton.IsEnabled)
                 _actionAfterClose?.Invoke();
-            else
-                e.Cancel = true;
 
             e.Cancel = !CloseButton.IsEnabled;
         }
